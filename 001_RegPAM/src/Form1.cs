@@ -1,0 +1,1621 @@
+using System;
+using System.Drawing;
+using System.Collections;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Net;
+using System.Net.Sockets;
+using System.IO;
+using System.Xml;
+using Microsoft.Win32;
+using System.Diagnostics;
+
+namespace RegPAM
+{
+	public class Form1 : System.Windows.Forms.Form
+	{
+		public string regUrl;
+		public string reseller;
+		string okText;
+		string registerText;
+		string regName;
+		private System.Windows.Forms.Panel panel1;
+		private System.Windows.Forms.Button btnCancel;
+		private System.Windows.Forms.GroupBox grpNew;
+		private System.Windows.Forms.Label label17;
+		private System.Windows.Forms.GroupBox grpExisting;
+		public string sprache;
+		private System.Windows.Forms.TextBox txUser;
+		private System.Windows.Forms.TextBox txFirma;
+		private System.Windows.Forms.TextBox txTitel;
+		private System.Windows.Forms.TextBox txVorname;
+		private System.Windows.Forms.TextBox txNachname;
+		private System.Windows.Forms.TextBox txStrasse;
+		private System.Windows.Forms.TextBox txTelefon;
+		private System.Windows.Forms.CheckBox chkPrivat;
+		private System.Windows.Forms.ComboBox txAnrede;
+		private System.Windows.Forms.ComboBox txLand;
+		private System.Windows.Forms.Button btnOk;
+		private System.Windows.Forms.Label lbHead1;
+		private System.Windows.Forms.Label lbHead2;
+		private System.Windows.Forms.Label lbSerialHint;
+		private System.Windows.Forms.Label lbSerial;
+		private System.Windows.Forms.TextBox txSeriennummer;
+		private System.Windows.Forms.RadioButton rdExist;
+		private System.Windows.Forms.RadioButton rdNew;
+		private System.Windows.Forms.Label lbUser;
+		private System.Windows.Forms.Label lbFirma;
+		private System.Windows.Forms.Label lbAnrede;
+		private System.Windows.Forms.Label lbNachname;
+		private System.Windows.Forms.Label lbVorname;
+		private System.Windows.Forms.Label lbTitel;
+		private System.Windows.Forms.Label lbTelefon;
+		private System.Windows.Forms.Label lbLand;
+		private System.Windows.Forms.Label lbHinweis;
+		private System.Windows.Forms.Label lbStrasse;
+		private System.Windows.Forms.TextBox txPlz;
+		private System.Windows.Forms.Label lbPlz;
+		private System.Windows.Forms.TextBox txOrt;
+		private System.Windows.Forms.Label lbOrt;
+		private System.Windows.Forms.TextBox txTelefax;
+		private System.Windows.Forms.Label lbTelefax;
+		private System.Windows.Forms.TextBox txMail;
+		private System.Windows.Forms.Label lbMail;
+		private System.Windows.Forms.TextBox txWww;
+		private System.Windows.Forms.Button btnOpenAGB;
+		private System.Windows.Forms.CheckBox chkAGB;
+		string resellerWeb;
+		string host;
+		string[] args;
+		ArrayList strTranslations;
+		ArrayList objTranslations;
+		registriereForm rf;
+		private System.Windows.Forms.Timer closeTimer;
+		string ipCheck;
+		public string serial;
+		public string normalRegUrl;
+		private System.Windows.Forms.Label lbVertriebsnummer;
+		private System.Windows.Forms.TextBox txVertriebsnummer;
+		private System.Windows.Forms.Label lbLanguage;
+		private System.Windows.Forms.ComboBox txLanguage;
+		public bool languageNeeded = true;
+		private System.Windows.Forms.TextBox txStrasse2;
+		private System.Windows.Forms.Label lbStrasse2;
+		private System.Windows.Forms.TextBox txtSteuer;
+		private System.Windows.Forms.Label lbSteuer;
+		private System.Windows.Forms.TextBox txCouponCode;
+		private System.Windows.Forms.Label lbCouponCode;
+		private System.Windows.Forms.TextBox txtRedoEmail;
+		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.ToolTip ToolTip1 = new ToolTip();
+
+
+		private System.ComponentModel.IContainer components;
+		public System.Collections.ArrayList errStr;
+
+		public Form1()
+		{
+			//
+			// Required for Windows Form Designer support
+			//
+			InitializeComponent();
+
+			ipCheck = "http://~HOST~/getIp.php";
+			regUrl = "http://~HOST~/registerByClient.php";
+			objTranslations = new ArrayList();
+			strTranslations = new ArrayList();
+			errStr = new ArrayList();
+			serial = "";
+			if (errStr.Count == 0)
+			{
+				errStr.Add("Fehler beim Registrieren!\nBitte benutzen Sie den unteren Knopf um zur Registrierungsseite zu gelangen. Dort können Sie sich manuell registrieren und kriegen dann die Seriennummer für die Installation per E-Mail zugeschickt.");
+				errStr.Add("Benutzername ist nicht gefüllt. ");
+				errStr.Add("Benutzername ist ungültig.\nBitte benutzen Sie nur die Zeichen a-z, A-Z und 0-9!");
+				errStr.Add("Benutzername ist schon vergeben.\nBitte wählen Sie einen anderen Benutzernamen!");
+				errStr.Add("Das Feld \"Firma\" ist ungültig.");
+				errStr.Add("Das Feld \"Anrede\" ist ungültig.");
+				errStr.Add("Das Feld \"Name\" ist ungültig.");
+				errStr.Add("Das Feld \"Vorname\" ist ungültig.");
+				errStr.Add("Die Adresse darf nicht leer sein!");
+				errStr.Add("Die Postleitzahl darf nicht leer sein!");
+				errStr.Add("Der Ort darf nicht leer sein!");
+				errStr.Add("Das Land muss angegeben werden!");
+				errStr.Add("Die Telefonnummer muss angegeben werden!");
+				errStr.Add("Diese E-Mail Adresse ist bereits bei uns Registriert.");
+				errStr.Add("Das E-Mail Feld ist ungültig.");
+				errStr.Add("Sie haben den AGB´s nicht zugestimmt.");
+				errStr.Add("Die Vertriebsreferenz ist nicht korrekt.");
+			}
+			if (strTranslations.Count == 0)
+			{
+				strTranslations.Add("Registrierung erfolgreich! Sie kriegen in kürze eine E-Mails mit allen Daten. Der Installationsprozess wird fortgesetzt.");
+			}
+			rf = new registriereForm(this);
+			registerText = "Registrieren";
+			okText = "Ok";
+
+			args = Environment.GetCommandLineArgs();
+			try
+			{
+				regName = args[3];
+				if (regName.IndexOf(':') >= 0)
+					regName = "";
+				else if (File.Exists(regName))
+					regName = "";
+				else if (regName.StartsWith("\\"))
+					regName = "";
+				else if (regName.StartsWith("."))
+					regName = "";
+			}
+			catch
+			{
+				regName = "";
+			}
+
+			if (args.Length <= 2)
+			{
+				MessageBox.Show("Kann nur vom Installer aus gestartet werden!");				
+				closeTimer.Enabled = true;
+			}
+			else
+			{
+				reseller = args[2];
+				try
+				{
+					translateAll();
+				}
+				catch(Exception Hack)
+				{
+					MessageBox.Show("Fehler beim Laden von Sprachdatei für "+args[1]+"\n"+Hack.Message);
+					dumpTranslation(this.Controls);
+				}
+			}
+
+			resellerWeb = reseller;
+			host = "host-a.example";
+			if (reseller == "evlaro")
+				host = "host-b.example";
+			if (reseller == "webpost")
+				host = "host-c.example";
+			if (reseller == "normefen")
+				resellerWeb = "dravazo";			
+			if (reseller == "webpost")
+				resellerWeb = "fpuk";			
+			if (reseller == "dpcom")
+				resellerWeb = "dp";			
+			if (reseller == "renlarex")
+				resellerWeb = "renlarex";			
+			if (reseller == "elnofen")
+				resellerWeb = "elnofen";			
+			if (reseller == "webpost")
+				resellerWeb = "fpuk";			
+			normalRegUrl = "http://" + host + "/registrieren.php?res="+resellerWeb;
+	
+			if (reseller == "webpost_be")
+			{
+				txTitel.Visible = false;
+				lbTitel.Visible = false;
+				resellerWeb = "fpbe";
+			}
+
+			if (reseller == "renlarex")
+			{
+				rdNew.Checked = true;
+				rdExist.Visible = true;
+			}
+
+			if (reseller == "webpost")
+			{
+				languageNeeded = false;
+				swapComponents(lbOrt,lbPlz);
+				swapComponents(txOrt,txPlz);
+				int i = this.txLanguage.Items.IndexOf("English");
+				this.txLand.SelectedIndex = this.txLand.Items.IndexOf("United Kingdom");
+				this.txLanguage.SelectedIndex = i;
+				this.txLanguage.Text = "English";
+				this.txLanguage.Visible = false;
+				this.lbLanguage.Visible = false;				
+			}
+
+			if (sprache == "fr")
+			{
+				rf.Text = "Enregistrement";
+				rf.rf_lbStatus.Text = "Veuillez attendre svp.";
+			}
+
+			if (reseller != "webpost_it")
+			{
+				this.lbSteuer.Visible = false;
+				this.txtSteuer.Visible = false;
+			}
+			else
+			{
+				this.txtSteuer.Text="please enter VAT number here";
+
+			}
+
+
+			regUrl = regUrl.Replace("~HOST~",host);
+			ipCheck = ipCheck.Replace("~HOST~",host);		
+		}
+
+		void translateAll()
+		{
+			sprache = args[1];
+			reseller = args[2];
+			
+			StreamReader s = new StreamReader("regPam_"+sprache+".txt");
+			this.Text = s.ReadLine();
+			rf.Text = s.ReadLine();
+			strTranslations.Clear();
+			errStr.Clear();
+			while(true)
+			{
+				string l = s.ReadLine();
+				if (l == null)
+					break;
+				if (reseller == "evlaro")
+					l = l.Replace("%product%", "Print&&Mail");
+				if (reseller == "elnofen")
+					l = l.Replace("%product%", "ixvizo.net");
+				if (reseller == "webpost_at")
+					l = l.Replace("%product%", "Webpost");
+				if (reseller == "normefen")
+					l = l.Replace("%product%", "DravaZo");
+				if (reseller == "renlarex")
+					l = l.Replace("%product%", "DravaZo");
+				if (reseller == "sagedeb")
+					l = l.Replace("%product%", "DravaZo");
+				if (reseller == "webpost")
+					l = l.Replace("%product%", "Webpost");
+				if (reseller == "webpost_us")
+					l = l.Replace("%product%", "Webpost");
+				if (reseller == "ralvivio")
+					l = l.Replace("%product%", "DravaZo");
+				if (reseller == "dpcom")
+					l = l.Replace("%product%", "Deutsche Post");
+				if (reseller == "webpost_be")
+					l = l.Replace("%product%", "Webpost");
+				if (reseller == "webpost_it")
+					l = l.Replace("%product%", "Webpost");
+				if (reseller == "milatec")
+					l = l.Replace("%product%", "MilaTec");
+
+				if (l.StartsWith("strTranslations="))
+					strTranslations.Add(l.Split("=".ToCharArray())[1].Replace("\\n","\n"));
+				else if (l.StartsWith("errStr="))
+					errStr.Add(l.Split("=".ToCharArray())[1].Replace("\\n","\n"));
+				else if (l.StartsWith("Land="))
+					this.txLand.Items.Add(l.Split("=".ToCharArray())[1]);
+				else if (l.StartsWith("Anrede="))
+					this.txAnrede.Items.Add(l.Split("=".ToCharArray())[1]);	
+				else if (l.StartsWith("Sprache="))
+					this.txLanguage.Items.Add(l.Split("=".ToCharArray())[1]);	
+				else
+				{
+					string[] varValue = l.Split("=".ToCharArray());
+					varValue[1] = varValue[1].Replace("\\n","\n");
+					if(varValue[0] == "btnOk")
+					{
+						okText = varValue[1].Split("|".ToCharArray())[0];
+						registerText = varValue[1].Split("|".ToCharArray())[1];
+						btnOk.Text = okText;
+					}
+					else
+					{
+						doTranslationStep(this.Controls,varValue);						
+						doTranslationStep(this.rf.Controls,varValue);
+					} 
+				}
+			}
+			txLand.Sorted = true;
+			s.Close();
+
+			// Special Values
+			try
+			{
+				string xmlstr = "";
+				for(int i = 3; i < args.Length; i++)
+					xmlstr += args[i]+" ";
+				xmlstr = xmlstr.Trim();
+				XmlTextReader reader = new XmlTextReader(xmlstr);
+				reader.DtdProcessing = DtdProcessing.Ignore;
+				
+				reader.Read();
+				string TagName ="";
+				while (reader.Read())
+				{
+					if (reader.NodeType == XmlNodeType.Element)
+					{						
+						TagName = reader.Name.ToString();						
+					}
+					if (reader.NodeType == XmlNodeType.Text)
+					{						
+						string Data = reader.Value.ToString();
+  						if (TagName == "username")
+							txUser.Text = Data;
+						if (TagName == "firma")
+							txFirma.Text = Data;
+						if (TagName == "anrede")
+							txAnrede.Text = Data;
+						if (TagName == "title")
+							txTitel.Text = Data;
+						if (TagName == "name")
+							txNachname.Text = Data;
+						if (TagName == "forename")
+							txVorname.Text = Data;
+						if (TagName == "address")
+							txStrasse.Text = Data;
+						if (TagName == "city")
+							txOrt.Text = Data;
+						if (TagName == "zip")
+							txPlz.Text = Data;
+						if (TagName == "country")
+							txLand.Text = Data;
+						if (TagName == "telephone")
+							txTelefon.Text = Data;
+						if (TagName == "telefax")
+							txTelefax.Text = Data;
+						if (TagName == "email")
+							txMail.Text = Data;
+						if (TagName == "organisationWww")
+							txWww.Text = Data;
+						if (TagName == "sprache")
+							txLanguage.Text = Data;
+
+						if (TagName == "couponCode")
+							txCouponCode.Text = Data;
+					}					
+				}
+			}
+			catch
+			{
+				Console.WriteLine("Kein dritter Parameter angegeben!");
+			}
+		}
+		void dumpTranslation(Control.ControlCollection cc)
+		{
+			StreamWriter s = new StreamWriter("dump",false);
+			s.WriteLine(this.Text);
+			s.WriteLine(rf.Text);
+			foreach(string l in errStr)
+			{
+				s.WriteLine("errStr="+l.Replace("\n","\\n"));
+			}
+			foreach(string l in strTranslations)
+			{
+				s.WriteLine("strTranslations="+l.Replace("\n","\\n"));
+			}
+			foreach(Control c in cc)
+			{
+				if (c.Controls.Count > 0)
+				{
+					dumpTranslationStep(s,c.Controls);					
+				}
+				if (c.Name == "btnOk")
+				{
+					s.WriteLine("btnOk="+okText.Replace("\n","\\n")+"|"+registerText.Replace("\n","\\n"));
+				}
+				else
+				{
+					s.WriteLine(c.Name+"="+c.Text.Replace("\n","\\n"));
+				}
+			}
+			foreach(Control c in this.rf.Controls)
+			{
+				if (c.Controls.Count > 0)
+				{					
+					dumpTranslationStep(s,c.Controls);					
+				}
+				if (c.Name == "btnOk")
+				{
+					s.WriteLine("btnOk="+okText.Replace("\n","\\n")+"|"+registerText.Replace("\n","\\n"));
+				}
+				else
+				{
+					s.WriteLine(c.Name+"="+c.Text.Replace("\n","\\n"));
+				}
+			}
+			foreach(string l in this.txLand.Items)
+			{
+				s.WriteLine("Land="+l);
+			}
+			foreach(string l in this.txAnrede.Items)
+			{
+				s.WriteLine("Anrede="+l);
+			}
+			foreach(string l in this.txLanguage.Items)
+			{
+				s.WriteLine("Sprache="+l);
+			}
+			s.Close();
+		}
+		void dumpTranslationStep(StreamWriter sw,Control.ControlCollection cc)
+		{
+			foreach(Control c in cc)
+			{
+				if (c.Controls.Count > 0)
+				{					
+					dumpTranslationStep(sw,c.Controls);
+				}
+				if (c.Name == "btnOk")
+				{
+					sw.WriteLine("btnOk="+okText+"|"+registerText);
+				}
+				else
+				{
+					sw.WriteLine(c.Name+"="+c.Text.Replace("\n","\\n"));
+				}
+			}
+
+		}
+
+		void doTranslationStep(Control.ControlCollection cc,string[] varValue)
+		{
+			foreach (Control c in cc)
+			{
+				if (c.Controls.Count > 0)
+				{					
+					doTranslationStep (c.Controls,varValue);						
+				}
+				if (c.Name == varValue[0])
+				{
+					c.Text = varValue[1];					
+					c.Invalidate();
+				}
+			}
+		}
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing )
+			{
+				if (components != null) 
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose( disposing );
+		}
+
+		#region Windows Form Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.components = new System.ComponentModel.Container();
+			this.btnOk = new System.Windows.Forms.Button();
+			this.btnCancel = new System.Windows.Forms.Button();
+			this.panel1 = new System.Windows.Forms.Panel();
+			this.lbHead1 = new System.Windows.Forms.Label();
+			this.lbHead2 = new System.Windows.Forms.Label();
+			this.lbSerialHint = new System.Windows.Forms.Label();
+			this.grpExisting = new System.Windows.Forms.GroupBox();
+			this.txSeriennummer = new System.Windows.Forms.TextBox();
+			this.lbSerial = new System.Windows.Forms.Label();
+			this.rdExist = new System.Windows.Forms.RadioButton();
+			this.rdNew = new System.Windows.Forms.RadioButton();
+			this.grpNew = new System.Windows.Forms.GroupBox();
+			this.txtRedoEmail = new System.Windows.Forms.TextBox();
+			this.label1 = new System.Windows.Forms.Label();
+			this.txCouponCode = new System.Windows.Forms.TextBox();
+			this.lbCouponCode = new System.Windows.Forms.Label();
+			this.txtSteuer = new System.Windows.Forms.TextBox();
+			this.lbSteuer = new System.Windows.Forms.Label();
+			this.txStrasse2 = new System.Windows.Forms.TextBox();
+			this.lbStrasse2 = new System.Windows.Forms.Label();
+			this.txLanguage = new System.Windows.Forms.ComboBox();
+			this.lbLanguage = new System.Windows.Forms.Label();
+			this.txVertriebsnummer = new System.Windows.Forms.TextBox();
+			this.lbVertriebsnummer = new System.Windows.Forms.Label();
+			this.txOrt = new System.Windows.Forms.TextBox();
+			this.lbOrt = new System.Windows.Forms.Label();
+			this.txPlz = new System.Windows.Forms.TextBox();
+			this.lbPlz = new System.Windows.Forms.Label();
+			this.lbHinweis = new System.Windows.Forms.Label();
+			this.txLand = new System.Windows.Forms.ComboBox();
+			this.chkAGB = new System.Windows.Forms.CheckBox();
+			this.txWww = new System.Windows.Forms.TextBox();
+			this.label17 = new System.Windows.Forms.Label();
+			this.txMail = new System.Windows.Forms.TextBox();
+			this.lbMail = new System.Windows.Forms.Label();
+			this.txTelefax = new System.Windows.Forms.TextBox();
+			this.lbTelefax = new System.Windows.Forms.Label();
+			this.txAnrede = new System.Windows.Forms.ComboBox();
+			this.chkPrivat = new System.Windows.Forms.CheckBox();
+			this.txTelefon = new System.Windows.Forms.TextBox();
+			this.txStrasse = new System.Windows.Forms.TextBox();
+			this.txNachname = new System.Windows.Forms.TextBox();
+			this.txVorname = new System.Windows.Forms.TextBox();
+			this.txTitel = new System.Windows.Forms.TextBox();
+			this.txFirma = new System.Windows.Forms.TextBox();
+			this.txUser = new System.Windows.Forms.TextBox();
+			this.lbTelefon = new System.Windows.Forms.Label();
+			this.lbLand = new System.Windows.Forms.Label();
+			this.lbStrasse = new System.Windows.Forms.Label();
+			this.lbNachname = new System.Windows.Forms.Label();
+			this.lbVorname = new System.Windows.Forms.Label();
+			this.lbTitel = new System.Windows.Forms.Label();
+			this.lbAnrede = new System.Windows.Forms.Label();
+			this.lbFirma = new System.Windows.Forms.Label();
+			this.lbUser = new System.Windows.Forms.Label();
+			this.btnOpenAGB = new System.Windows.Forms.Button();
+			this.closeTimer = new System.Windows.Forms.Timer(this.components);
+			this.panel1.SuspendLayout();
+			this.grpExisting.SuspendLayout();
+			this.grpNew.SuspendLayout();
+			this.SuspendLayout();
+			// 
+			// btnOk
+			// 
+			this.btnOk.Enabled = false;
+			this.btnOk.Location = new System.Drawing.Point(388, 469);
+			this.btnOk.Name = "btnOk";
+			this.btnOk.Size = new System.Drawing.Size(177, 23);
+			this.btnOk.TabIndex = 4;
+			this.btnOk.Text = "Registrieren";
+			this.btnOk.Click += new System.EventHandler(this.button1_Click);
+			// 
+			// btnCancel
+			// 
+			this.btnCancel.Location = new System.Drawing.Point(307, 469);
+			this.btnCancel.Name = "btnCancel";
+			this.btnCancel.Size = new System.Drawing.Size(75, 23);
+			this.btnCancel.TabIndex = 3;
+			this.btnCancel.Text = "Abbrechen";
+			this.btnCancel.Click += new System.EventHandler(this.button2_Click);
+			// 
+			// panel1
+			// 
+			this.panel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+				| System.Windows.Forms.AnchorStyles.Right)));
+			this.panel1.BackColor = System.Drawing.Color.White;
+			this.panel1.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+			this.panel1.Controls.Add(this.lbHead1);
+			this.panel1.Controls.Add(this.lbHead2);
+			this.panel1.Location = new System.Drawing.Point(0, 0);
+			this.panel1.Name = "panel1";
+			this.panel1.Size = new System.Drawing.Size(585, 64);
+			this.panel1.TabIndex = 2;
+			// 
+			// lbHead1
+			// 
+			this.lbHead1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.lbHead1.Location = new System.Drawing.Point(24, 8);
+			this.lbHead1.Name = "lbHead1";
+			this.lbHead1.Size = new System.Drawing.Size(100, 16);
+			this.lbHead1.TabIndex = 3;
+			this.lbHead1.Text = "Registrierung";
+			// 
+			// lbHead2
+			// 
+			this.lbHead2.Location = new System.Drawing.Point(40, 24);
+			this.lbHead2.Name = "lbHead2";
+			this.lbHead2.Size = new System.Drawing.Size(464, 32);
+			this.lbHead2.TabIndex = 3;
+			this.lbHead2.Text = "Bitte geben Sie die per E-Mail zugesandte Seriennummer ein die Ihnen bei der Regi" +
+				"strierung zugeteilt wurde. ";
+			// 
+			// lbSerialHint
+			// 
+			this.lbSerialHint.Location = new System.Drawing.Point(88, 64);
+			this.lbSerialHint.Name = "lbSerialHint";
+			this.lbSerialHint.Size = new System.Drawing.Size(360, 32);
+			this.lbSerialHint.TabIndex = 6;
+			this.lbSerialHint.Text = "Um Eingabefehler zu vermeiden, markieren Sie die Seriennummer aus der E-Mail und" +
+				" kopieren Sie diese in das Feld.";
+			// 
+			// grpExisting
+			// 
+			this.grpExisting.Controls.Add(this.txSeriennummer);
+			this.grpExisting.Controls.Add(this.lbSerial);
+			this.grpExisting.Controls.Add(this.lbSerialHint);
+			this.grpExisting.Location = new System.Drawing.Point(8, 96);
+			this.grpExisting.Name = "grpExisting";
+			this.grpExisting.Size = new System.Drawing.Size(520, 248);
+			this.grpExisting.TabIndex = 9;
+			this.grpExisting.TabStop = false;
+			this.grpExisting.Text = "Vorhandene Seriennummer";
+			this.grpExisting.Enter += new System.EventHandler(this.groupBox1_Enter);
+			// 
+			// txSeriennummer
+			// 
+			this.txSeriennummer.Location = new System.Drawing.Point(88, 128);
+			this.txSeriennummer.Name = "txSeriennummer";
+			this.txSeriennummer.Size = new System.Drawing.Size(360, 20);
+			this.txSeriennummer.TabIndex = 10;
+			this.txSeriennummer.Text = "";
+			this.txSeriennummer.TextChanged += new System.EventHandler(this.txSeriennummer_TextChanged);
+			this.txSeriennummer.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txSeriennummer_TextChanged);
+			// 
+			// lbSerial
+			// 
+			this.lbSerial.Location = new System.Drawing.Point(88, 104);
+			this.lbSerial.Name = "lbSerial";
+			this.lbSerial.Size = new System.Drawing.Size(360, 23);
+			this.lbSerial.TabIndex = 9;
+			this.lbSerial.Text = "Seriennummer:";
+			this.lbSerial.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+			// 
+			// rdExist
+			// 
+			this.rdExist.Checked = true;
+			this.rdExist.Location = new System.Drawing.Point(232, 64);
+			this.rdExist.Name = "rdExist";
+			this.rdExist.Size = new System.Drawing.Size(296, 32);
+			this.rdExist.TabIndex = 1;
+			this.rdExist.TabStop = true;
+			this.rdExist.Text = "Bestehender Kunde (mit Seriennummer)";
+			this.rdExist.CheckedChanged += new System.EventHandler(this.radioButton1_CheckedChanged);
+			// 
+			// rdNew
+			// 
+			this.rdNew.Location = new System.Drawing.Point(16, 64);
+			this.rdNew.Name = "rdNew";
+			this.rdNew.Size = new System.Drawing.Size(208, 32);
+			this.rdNew.TabIndex = 0;
+			this.rdNew.Text = "Neuer Print&Mail - Kunde";
+			this.rdNew.CheckedChanged += new System.EventHandler(this.radioButton1_CheckedChanged);
+			// 
+			// grpNew
+			// 
+			this.grpNew.Controls.Add(this.txtRedoEmail);
+			this.grpNew.Controls.Add(this.label1);
+			this.grpNew.Controls.Add(this.txCouponCode);
+			this.grpNew.Controls.Add(this.lbCouponCode);
+			this.grpNew.Controls.Add(this.txtSteuer);
+			this.grpNew.Controls.Add(this.lbSteuer);
+			this.grpNew.Controls.Add(this.txStrasse2);
+			this.grpNew.Controls.Add(this.lbStrasse2);
+			this.grpNew.Controls.Add(this.txLanguage);
+			this.grpNew.Controls.Add(this.lbLanguage);
+			this.grpNew.Controls.Add(this.txVertriebsnummer);
+			this.grpNew.Controls.Add(this.lbVertriebsnummer);
+			this.grpNew.Controls.Add(this.txOrt);
+			this.grpNew.Controls.Add(this.lbOrt);
+			this.grpNew.Controls.Add(this.txPlz);
+			this.grpNew.Controls.Add(this.lbPlz);
+			this.grpNew.Controls.Add(this.lbHinweis);
+			this.grpNew.Controls.Add(this.txLand);
+			this.grpNew.Controls.Add(this.chkAGB);
+			this.grpNew.Controls.Add(this.txWww);
+			this.grpNew.Controls.Add(this.label17);
+			this.grpNew.Controls.Add(this.txMail);
+			this.grpNew.Controls.Add(this.lbMail);
+			this.grpNew.Controls.Add(this.txTelefax);
+			this.grpNew.Controls.Add(this.lbTelefax);
+			this.grpNew.Controls.Add(this.txAnrede);
+			this.grpNew.Controls.Add(this.chkPrivat);
+			this.grpNew.Controls.Add(this.txTelefon);
+			this.grpNew.Controls.Add(this.txStrasse);
+			this.grpNew.Controls.Add(this.txNachname);
+			this.grpNew.Controls.Add(this.txVorname);
+			this.grpNew.Controls.Add(this.txTitel);
+			this.grpNew.Controls.Add(this.txFirma);
+			this.grpNew.Controls.Add(this.txUser);
+			this.grpNew.Controls.Add(this.lbTelefon);
+			this.grpNew.Controls.Add(this.lbLand);
+			this.grpNew.Controls.Add(this.lbStrasse);
+			this.grpNew.Controls.Add(this.lbNachname);
+			this.grpNew.Controls.Add(this.lbVorname);
+			this.grpNew.Controls.Add(this.lbTitel);
+			this.grpNew.Controls.Add(this.lbAnrede);
+			this.grpNew.Controls.Add(this.lbFirma);
+			this.grpNew.Controls.Add(this.lbUser);
+			this.grpNew.Location = new System.Drawing.Point(8, 96);
+			this.grpNew.Name = "grpNew";
+			this.grpNew.Size = new System.Drawing.Size(557, 367);
+			this.grpNew.TabIndex = 12;
+			this.grpNew.TabStop = false;
+			this.grpNew.Text = "Neuen Print&Mail Benutzer anlegen (benötigt Internetverbindung)";
+			this.grpNew.Visible = false;
+			this.grpNew.Enter += new System.EventHandler(this.grpNew_Enter);
+			// 
+			// txtRedoEmail
+			// 
+			this.txtRedoEmail.Location = new System.Drawing.Point(384, 184);
+			this.txtRedoEmail.Name = "txtRedoEmail";
+			this.txtRedoEmail.Size = new System.Drawing.Size(160, 20);
+			this.txtRedoEmail.TabIndex = 17;
+			this.txtRedoEmail.Text = "";
+			this.txtRedoEmail.TextChanged += new System.EventHandler(this.txtRedoEmail_TextChanged);
+			// 
+			// label1
+			// 
+			this.label1.Location = new System.Drawing.Point(254, 185);
+			this.label1.Name = "label1";
+			this.label1.Size = new System.Drawing.Size(130, 19);
+			this.label1.TabIndex = 46;
+			this.label1.Text = "*E-Mail wiederholen:";
+			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txCouponCode
+			// 
+			this.txCouponCode.Location = new System.Drawing.Point(384, 257);
+			this.txCouponCode.Name = "txCouponCode";
+			this.txCouponCode.Size = new System.Drawing.Size(160, 20);
+			this.txCouponCode.TabIndex = 20;
+			this.txCouponCode.Text = "";
+			// 
+			// lbCouponCode
+			// 
+			this.lbCouponCode.Location = new System.Drawing.Point(279, 256);
+			this.lbCouponCode.Name = "lbCouponCode";
+			this.lbCouponCode.Size = new System.Drawing.Size(105, 23);
+			this.lbCouponCode.TabIndex = 44;
+			this.lbCouponCode.Text = "Gutscheincode:";
+			this.lbCouponCode.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txtSteuer
+			// 
+			this.txtSteuer.Location = new System.Drawing.Point(384, 64);
+			this.txtSteuer.Name = "txtSteuer";
+			this.txtSteuer.Size = new System.Drawing.Size(160, 20);
+			this.txtSteuer.TabIndex = 12;
+			this.txtSteuer.Text = "";
+			this.txtSteuer.Enter += new System.EventHandler(this.txtSteuer_Enter);
+			// 
+			// lbSteuer
+			// 
+			this.lbSteuer.Location = new System.Drawing.Point(272, 64);
+			this.lbSteuer.Name = "lbSteuer";
+			this.lbSteuer.Size = new System.Drawing.Size(104, 16);
+			this.lbSteuer.TabIndex = 41;
+			this.lbSteuer.Text = "*Steuernummer:";
+			this.lbSteuer.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txStrasse2
+			// 
+			this.txStrasse2.Location = new System.Drawing.Point(120, 160);
+			this.txStrasse2.Name = "txStrasse2";
+			this.txStrasse2.Size = new System.Drawing.Size(128, 20);
+			this.txStrasse2.TabIndex = 6;
+			this.txStrasse2.Text = "";
+			// 
+			// lbStrasse2
+			// 
+			this.lbStrasse2.Location = new System.Drawing.Point(8, 160);
+			this.lbStrasse2.Name = "lbStrasse2";
+			this.lbStrasse2.Size = new System.Drawing.Size(104, 16);
+			this.lbStrasse2.TabIndex = 40;
+			this.lbStrasse2.Text = "lbStrasse2:";
+			this.lbStrasse2.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txLanguage
+			// 
+			this.txLanguage.Location = new System.Drawing.Point(120, 232);
+			this.txLanguage.Name = "txLanguage";
+			this.txLanguage.Size = new System.Drawing.Size(128, 21);
+			this.txLanguage.TabIndex = 9;
+			this.txLanguage.Text = "";
+			this.txLanguage.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			this.txLanguage.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txLand_KeyPress);
+			// 
+			// lbLanguage
+			// 
+			this.lbLanguage.Location = new System.Drawing.Point(8, 232);
+			this.lbLanguage.Name = "lbLanguage";
+			this.lbLanguage.Size = new System.Drawing.Size(104, 16);
+			this.lbLanguage.TabIndex = 37;
+			this.lbLanguage.Text = "*Sprache:";
+			this.lbLanguage.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txVertriebsnummer
+			// 
+			this.txVertriebsnummer.Location = new System.Drawing.Point(384, 232);
+			this.txVertriebsnummer.Name = "txVertriebsnummer";
+			this.txVertriebsnummer.Size = new System.Drawing.Size(160, 20);
+			this.txVertriebsnummer.TabIndex = 19;
+			this.txVertriebsnummer.Text = "";
+			this.txVertriebsnummer.TextChanged += new System.EventHandler(this.txVertriebsnummer_TextChanged);
+			// 
+			// lbVertriebsnummer
+			// 
+			this.lbVertriebsnummer.Location = new System.Drawing.Point(282, 231);
+			this.lbVertriebsnummer.Name = "lbVertriebsnummer";
+			this.lbVertriebsnummer.Size = new System.Drawing.Size(102, 23);
+			this.lbVertriebsnummer.TabIndex = 34;
+			this.lbVertriebsnummer.Text = "Vertriebsreferenz:";
+			this.lbVertriebsnummer.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txOrt
+			// 
+			this.txOrt.Location = new System.Drawing.Point(120, 208);
+			this.txOrt.Name = "txOrt";
+			this.txOrt.Size = new System.Drawing.Size(128, 20);
+			this.txOrt.TabIndex = 8;
+			this.txOrt.Text = "";
+			this.txOrt.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// lbOrt
+			// 
+			this.lbOrt.Location = new System.Drawing.Point(8, 208);
+			this.lbOrt.Name = "lbOrt";
+			this.lbOrt.Size = new System.Drawing.Size(104, 16);
+			this.lbOrt.TabIndex = 33;
+			this.lbOrt.Text = "*Ort:";
+			this.lbOrt.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txPlz
+			// 
+			this.txPlz.Location = new System.Drawing.Point(120, 184);
+			this.txPlz.Name = "txPlz";
+			this.txPlz.Size = new System.Drawing.Size(128, 20);
+			this.txPlz.TabIndex = 7;
+			this.txPlz.Text = "";
+			this.txPlz.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// lbPlz
+			// 
+			this.lbPlz.Location = new System.Drawing.Point(8, 184);
+			this.lbPlz.Name = "lbPlz";
+			this.lbPlz.Size = new System.Drawing.Size(104, 16);
+			this.lbPlz.TabIndex = 31;
+			this.lbPlz.Text = "*Postleitzahl:";
+			this.lbPlz.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbHinweis
+			// 
+			this.lbHinweis.Font = new System.Drawing.Font("Microsoft Sans Serif", 6.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.lbHinweis.Location = new System.Drawing.Point(148, 300);
+			this.lbHinweis.Name = "lbHinweis";
+			this.lbHinweis.Size = new System.Drawing.Size(208, 23);
+			this.lbHinweis.TabIndex = 30;
+			this.lbHinweis.Text = "Mit * gekennzeichnete Felder sind Pflichtfelder. ";
+			this.lbHinweis.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txLand
+			// 
+			this.txLand.Location = new System.Drawing.Point(384, 88);
+			this.txLand.Name = "txLand";
+			this.txLand.Size = new System.Drawing.Size(160, 21);
+			this.txLand.TabIndex = 13;
+			this.txLand.Text = "";
+			this.txLand.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			this.txLand.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txLand_KeyPress);
+			// 
+			// chkAGB
+			// 
+			this.chkAGB.Location = new System.Drawing.Point(20, 329);
+			this.chkAGB.Name = "chkAGB";
+			this.chkAGB.Size = new System.Drawing.Size(488, 32);
+			this.chkAGB.TabIndex = 21;
+			this.chkAGB.Text = "Ich habe die Informationen zur Registrierung und die AGB der evlaro GmbH " +
+				"gelesen und stimme diesen zu.";
+			this.chkAGB.CheckedChanged += new System.EventHandler(this.txLand_TextChanged);
+			this.chkAGB.Click += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// txWww
+			// 
+			this.txWww.Location = new System.Drawing.Point(384, 208);
+			this.txWww.Name = "txWww";
+			this.txWww.Size = new System.Drawing.Size(160, 20);
+			this.txWww.TabIndex = 18;
+			this.txWww.Text = "";
+			// 
+			// label17
+			// 
+			this.label17.Location = new System.Drawing.Point(280, 209);
+			this.label17.Name = "label17";
+			this.label17.Size = new System.Drawing.Size(104, 16);
+			this.label17.TabIndex = 26;
+			this.label17.Text = "WWW:";
+			this.label17.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txMail
+			// 
+			this.txMail.Location = new System.Drawing.Point(384, 160);
+			this.txMail.Name = "txMail";
+			this.txMail.Size = new System.Drawing.Size(160, 20);
+			this.txMail.TabIndex = 16;
+			this.txMail.Text = "";
+			this.txMail.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// lbMail
+			// 
+			this.lbMail.Location = new System.Drawing.Point(280, 161);
+			this.lbMail.Name = "lbMail";
+			this.lbMail.Size = new System.Drawing.Size(104, 16);
+			this.lbMail.TabIndex = 24;
+			this.lbMail.Text = "*E-Mail:";
+			this.lbMail.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txTelefax
+			// 
+			this.txTelefax.Location = new System.Drawing.Point(384, 136);
+			this.txTelefax.Name = "txTelefax";
+			this.txTelefax.Size = new System.Drawing.Size(160, 20);
+			this.txTelefax.TabIndex = 15;
+			this.txTelefax.Text = "";
+			this.txTelefax.TextChanged += new System.EventHandler(this.textBox5_TextChanged);
+			// 
+			// lbTelefax
+			// 
+			this.lbTelefax.Location = new System.Drawing.Point(280, 137);
+			this.lbTelefax.Name = "lbTelefax";
+			this.lbTelefax.Size = new System.Drawing.Size(104, 16);
+			this.lbTelefax.TabIndex = 20;
+			this.lbTelefax.Text = "Telefax:";
+			this.lbTelefax.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// txAnrede
+			// 
+			this.txAnrede.Location = new System.Drawing.Point(120, 40);
+			this.txAnrede.Name = "txAnrede";
+			this.txAnrede.Size = new System.Drawing.Size(128, 21);
+			this.txAnrede.TabIndex = 1;
+			this.txAnrede.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			this.txAnrede.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txLand_KeyPress);
+			// 
+			// chkPrivat
+			// 
+			this.chkPrivat.CheckAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.chkPrivat.Location = new System.Drawing.Point(410, 40);
+			this.chkPrivat.Name = "chkPrivat";
+			this.chkPrivat.Size = new System.Drawing.Size(128, 16);
+			this.chkPrivat.TabIndex = 11;
+			this.chkPrivat.Text = "oder: Privat";
+			this.chkPrivat.CheckedChanged += new System.EventHandler(this.txLand_TextChanged);
+			this.chkPrivat.Click += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// txTelefon
+			// 
+			this.txTelefon.Location = new System.Drawing.Point(384, 113);
+			this.txTelefon.Name = "txTelefon";
+			this.txTelefon.Size = new System.Drawing.Size(160, 20);
+			this.txTelefon.TabIndex = 14;
+			this.txTelefon.Text = "";
+			this.txTelefon.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// txStrasse
+			// 
+			this.txStrasse.Location = new System.Drawing.Point(120, 136);
+			this.txStrasse.Name = "txStrasse";
+			this.txStrasse.Size = new System.Drawing.Size(128, 20);
+			this.txStrasse.TabIndex = 5;
+			this.txStrasse.Text = "";
+			this.txStrasse.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// txNachname
+			// 
+			this.txNachname.Location = new System.Drawing.Point(120, 112);
+			this.txNachname.Name = "txNachname";
+			this.txNachname.Size = new System.Drawing.Size(128, 20);
+			this.txNachname.TabIndex = 4;
+			this.txNachname.Text = "";
+			this.txNachname.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// txVorname
+			// 
+			this.txVorname.Location = new System.Drawing.Point(120, 88);
+			this.txVorname.Name = "txVorname";
+			this.txVorname.Size = new System.Drawing.Size(128, 20);
+			this.txVorname.TabIndex = 3;
+			this.txVorname.Text = "";
+			this.txVorname.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// txTitel
+			// 
+			this.txTitel.Location = new System.Drawing.Point(120, 64);
+			this.txTitel.Name = "txTitel";
+			this.txTitel.Size = new System.Drawing.Size(128, 20);
+			this.txTitel.TabIndex = 2;
+			this.txTitel.Text = "";
+			// 
+			// txFirma
+			// 
+			this.txFirma.Location = new System.Drawing.Point(384, 16);
+			this.txFirma.Name = "txFirma";
+			this.txFirma.Size = new System.Drawing.Size(160, 20);
+			this.txFirma.TabIndex = 10;
+			this.txFirma.Text = "";
+			this.txFirma.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// txUser
+			// 
+			this.txUser.Location = new System.Drawing.Point(120, 16);
+			this.txUser.Name = "txUser";
+			this.txUser.Size = new System.Drawing.Size(128, 20);
+			this.txUser.TabIndex = 0;
+			this.txUser.Text = "";
+			this.txUser.TextChanged += new System.EventHandler(this.txLand_TextChanged);
+			// 
+			// lbTelefon
+			// 
+			this.lbTelefon.Location = new System.Drawing.Point(280, 113);
+			this.lbTelefon.Name = "lbTelefon";
+			this.lbTelefon.Size = new System.Drawing.Size(104, 16);
+			this.lbTelefon.TabIndex = 8;
+			this.lbTelefon.Text = "*Telefon:";
+			this.lbTelefon.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbLand
+			// 
+			this.lbLand.Location = new System.Drawing.Point(272, 90);
+			this.lbLand.Name = "lbLand";
+			this.lbLand.Size = new System.Drawing.Size(104, 16);
+			this.lbLand.TabIndex = 7;
+			this.lbLand.Text = "*Land:";
+			this.lbLand.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbStrasse
+			// 
+			this.lbStrasse.Location = new System.Drawing.Point(8, 136);
+			this.lbStrasse.Name = "lbStrasse";
+			this.lbStrasse.Size = new System.Drawing.Size(104, 16);
+			this.lbStrasse.TabIndex = 6;
+			this.lbStrasse.Text = "*Strasse:";
+			this.lbStrasse.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbNachname
+			// 
+			this.lbNachname.Location = new System.Drawing.Point(8, 112);
+			this.lbNachname.Name = "lbNachname";
+			this.lbNachname.Size = new System.Drawing.Size(104, 16);
+			this.lbNachname.TabIndex = 5;
+			this.lbNachname.Text = "*Nachname:";
+			this.lbNachname.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbVorname
+			// 
+			this.lbVorname.Location = new System.Drawing.Point(8, 88);
+			this.lbVorname.Name = "lbVorname";
+			this.lbVorname.Size = new System.Drawing.Size(104, 16);
+			this.lbVorname.TabIndex = 4;
+			this.lbVorname.Text = "*Vorname:";
+			this.lbVorname.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbTitel
+			// 
+			this.lbTitel.Location = new System.Drawing.Point(8, 56);
+			this.lbTitel.Name = "lbTitel";
+			this.lbTitel.Size = new System.Drawing.Size(104, 32);
+			this.lbTitel.TabIndex = 3;
+			this.lbTitel.Text = "Titel:";
+			this.lbTitel.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbAnrede
+			// 
+			this.lbAnrede.Location = new System.Drawing.Point(8, 40);
+			this.lbAnrede.Name = "lbAnrede";
+			this.lbAnrede.Size = new System.Drawing.Size(104, 16);
+			this.lbAnrede.TabIndex = 2;
+			this.lbAnrede.Text = "*Anrede:";
+			this.lbAnrede.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbFirma
+			// 
+			this.lbFirma.Location = new System.Drawing.Point(280, 16);
+			this.lbFirma.Name = "lbFirma";
+			this.lbFirma.Size = new System.Drawing.Size(104, 16);
+			this.lbFirma.TabIndex = 1;
+			this.lbFirma.Text = "*Firma:";
+			this.lbFirma.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// lbUser
+			// 
+			this.lbUser.Location = new System.Drawing.Point(8, 16);
+			this.lbUser.Name = "lbUser";
+			this.lbUser.Size = new System.Drawing.Size(104, 16);
+			this.lbUser.TabIndex = 0;
+			this.lbUser.Text = "*Benutzername:";
+			this.lbUser.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			// 
+			// btnOpenAGB
+			// 
+			this.btnOpenAGB.Location = new System.Drawing.Point(8, 469);
+			this.btnOpenAGB.Name = "btnOpenAGB";
+			this.btnOpenAGB.Size = new System.Drawing.Size(290, 23);
+			this.btnOpenAGB.TabIndex = 2;
+			this.btnOpenAGB.Text = "AGB öffnen";
+			this.btnOpenAGB.Click += new System.EventHandler(this.button2_Click_1);
+			// 
+			// closeTimer
+			// 
+			this.closeTimer.Interval = 10;
+			this.closeTimer.Tick += new System.EventHandler(this.closeTimer_Tick);
+			// 
+			// Form1
+			// 
+			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.ClientSize = new System.Drawing.Size(577, 504);
+			this.Controls.Add(this.grpNew);
+			this.Controls.Add(this.grpExisting);
+			this.Controls.Add(this.rdNew);
+			this.Controls.Add(this.rdExist);
+			this.Controls.Add(this.panel1);
+			this.Controls.Add(this.btnCancel);
+			this.Controls.Add(this.btnOk);
+			this.Controls.Add(this.btnOpenAGB);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = "Form1";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+			this.Text = "Setup - Registrierung";
+			this.Load += new System.EventHandler(this.Form1_Load);
+			this.panel1.ResumeLayout(false);
+			this.grpExisting.ResumeLayout(false);
+			this.grpExisting.PerformLayout();
+			this.grpNew.ResumeLayout(false);
+			this.grpNew.PerformLayout();
+			this.ResumeLayout(false);
+
+		}
+		#endregion
+
+		/// <summary>
+		/// The main entry point for the application.
+		/// </summary>
+		[STAThread]
+		static void Main() 
+		{
+			Application.Run(new Form1());
+		}
+		public string sendData(string url,string postData)
+		{
+			string ip = "";
+			try
+			{
+				WebClient req = new WebClient();			
+				StreamReader sr = new StreamReader(req.OpenRead(ipCheck));
+				ip = sr.ReadToEnd();
+				sr.Close();
+			}
+			catch
+			{
+				ip = "0.0.0.0";
+
+			}
+			postData = "ip="+ip+"&";
+			postData += "username="+this.txUser.Text.Trim()+"&";
+			if (this.txFirma.ReadOnly)
+			{
+				postData+= "keineFirma=1&";
+				this.txFirma.Text = "Privat";
+			}
+			else
+			{
+				postData+= "keineFirma=0&";
+			}
+			postData+= "firma="+this.txFirma.Text+"&";
+			postData+= "anrede="+this.txAnrede.Text+"&";
+			postData+= "title="+this.txTitel.Text+"&";
+			postData+= "forename="+this.txVorname.Text+"&";
+			postData+= "name="+this.txNachname.Text+"&";
+			postData+= "address="+this.txStrasse.Text+ "%0d" + this.txStrasse2.Text +"&";
+			postData+= "zip="+this.txPlz.Text+"&";
+			postData+= "city="+this.txOrt.Text+"&";
+			postData+= "country="+this.txLand.Text+"&";
+			postData+= "telephone="+this.txTelefon.Text+"&";
+			postData+= "telefax="+this.txTelefax.Text+"&";
+			postData+= "email="+this.txMail.Text+"&";
+			postData+= "steuernummer="+this.txtSteuer.Text+"&";
+			postData+= "vertriebsreferenz="+this.txVertriebsnummer.Text+"&";
+			postData+= "organisationWWW="+this.txWww.Text+"&";			
+			postData+= "couponCode="+this.txCouponCode.Text+"&";
+			if (this.txLanguage.Text == "" && reseller == "webpost")
+			{
+				this.txLanguage.Text = "Englisch";
+			}
+			if (this.txLanguage.Text == "German" || this.txLanguage.Text == "Deutsch" || this.txLanguage.Text == "Allemand" || this.txLanguage.Text == "Duits")
+				postData+= "L=de&";
+			if (this.txLanguage.Text == "Italienisch" || this.txLanguage.Text == "Italian" || this.txLanguage.Text == "Italiaans" || this.txLanguage.Text == "Italien" || this.txLanguage.Text == "Italiano")
+				postData+= "L=it&";
+			if (this.txLanguage.Text == "French" || this.txLanguage.Text == "Französisch" || this.txLanguage.Text == "Français" || this.txLanguage.Text == "Frans" || this.txLanguage.Text == "Francese")
+				postData+= "L=fr&";
+			if (this.txLanguage.Text == "English" || this.txLanguage.Text == "Englisch" || this.txLanguage.Text == "Engels" || this.txLanguage.Text == "Anglais")
+				postData+= "L=en&";
+			if (this.txLanguage.Text == "Nederlands")
+				postData+= "L=be&";
+			
+			if (chkAGB.Checked)
+				postData+= "agbAkzeptiert=einverstanden&";
+			else
+				postData+= "agbAkzeptiert=0&";
+			postData+= "reseller="+resellerWeb+"&action=registrieren";
+			url = url + "?"+postData;
+			postData = postData.Replace(" ","%20");
+			HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create(url);
+			webrequest.AllowAutoRedirect = true;
+         webrequest.AllowWriteStreamBuffering = false;
+			if (File.Exists("C:\\debug.inf"))
+			{
+				StreamWriter sw = new StreamWriter("C:\\settings.txt",false);
+				sw.Write(webrequest.Timeout.ToString()+"\r\n");
+				sw.Write(webrequest.ReadWriteTimeout.ToString()+"\r\n");
+				sw.Close();
+			}
+			webrequest.ReadWriteTimeout = 10000;
+			webrequest.Timeout = 10000;
+			webrequest.ContentType = "application/x-www-form-urlencoded";
+			HttpWebResponse response = (HttpWebResponse) webrequest.GetResponse();
+			StreamReader sr2 = new StreamReader(response.GetResponseStream());
+			String str = sr2.ReadToEnd();
+			sr2.Close();
+			if (File.Exists("C:\\debug.inf"))
+			{
+				StreamWriter sw = new StreamWriter("C:\\reponse.html",false);
+				sw.Write(str);
+				sw.Close();
+				StreamWriter sw2 = new StreamWriter("C:\\url.txt",false);
+				sw2.Write(url);
+				sw2.Close();
+
+			}			
+			return str;
+		}
+		void saveSerialInReg(string serialToSave,string regName)
+		{
+			try
+			{
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro");
+			}
+			catch
+			{}
+			try
+			{
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\"+regName);
+			}
+			catch
+			{}
+			string strInfoReg = @"Software\evlaro\"+regName;
+			RegistryKey regZugriff = Registry.LocalMachine.OpenSubKey(strInfoReg,true);
+			regZugriff.SetValue("Serial", serialToSave);
+			regZugriff.Close();
+		}
+		void saveSerial(string serialToSave)
+		{
+			serialToSave = serialToSave.Trim();
+			try
+			{
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro");
+			}
+			catch
+			{}
+			try
+			{
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\transfer");
+			}
+			catch
+			{}
+			try
+			{
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\powerPort");
+			}
+			catch
+			{}
+			try
+			{
+				string strInfoReg = @"Software\evlaro\powerPort";
+				RegistryKey regZugriff = Registry.LocalMachine.OpenSubKey(strInfoReg,true);
+				regZugriff.SetValue("Serial", serialToSave);
+				regZugriff.Close();
+			}
+			catch
+			{
+				MessageBox.Show("Error: Could not set up registry.");
+			}
+			try
+			{
+				string strInfoReg = @"Software\evlaro\transfer";
+				RegistryKey regZugriff = Registry.LocalMachine.OpenSubKey(strInfoReg,true);
+				regZugriff.SetValue("Serial", serialToSave);
+				regZugriff.Close();
+			}
+			catch
+			{
+				MessageBox.Show("Error: Could not set up registry.");
+			}
+		}
+
+		private void button1_Click(object sender, System.EventArgs e)
+		{
+			if (rdNew.Checked)
+			{
+				btnOk.Enabled  = false;
+				if (rf == null)
+					rf = new registriereForm(this);
+				if (sprache == "fr")
+				{
+					rf.rf_lbStatus.Text = "Veuillez attendre svp.";
+					rf.Text = "Enregistrement";
+					rf.btnExternUrl.Text = "Ouvrir la page d’enregistrement dans votre navigateur";
+				}
+				rf.doIt.Enabled =true;
+				rf.Height = 112;								
+				rf.ShowDialog();
+				rf.Close();
+				if (serial != "")
+				{
+					Environment.ExitCode = 3;
+					
+					if (regName == "" || regName.EndsWith("xml"))
+						saveSerial(serial.ToUpper());
+					else
+						saveSerialInReg(serial.ToUpper(),regName);
+
+					MessageBox.Show((string)strTranslations[0]);
+					this.Close();
+				}
+				else
+				{
+					btnOk.Enabled  = true;
+				}
+				rf.Dispose();
+				rf = null;
+			}
+			else
+			{
+				if (checkSerial(txSeriennummer.Text))
+				{
+					Environment.ExitCode = 3;
+					if (regName == "")
+						saveSerial(txSeriennummer.Text.ToUpper());
+					else
+						saveSerialInReg(txSeriennummer.Text.ToUpper(),regName);
+					
+					this.Close();
+					btnOk.Enabled  = false;
+				}
+				else
+				{
+					btnOk.Enabled = false;
+				}
+			}
+		}
+
+		private void button2_Click(object sender, System.EventArgs e)
+		{
+			Environment.ExitCode = 1;
+			this.Close();
+		}
+		private void groupBox1_Enter(object sender, System.EventArgs e)
+		{
+		}
+
+		private void radioButton1_CheckedChanged(object sender, System.EventArgs e)
+		{
+			if (rdExist.Checked)
+			{
+				grpExisting.Visible = true;
+				grpNew.Visible = false;
+				btnOk.Enabled = checkSerial(this.txSeriennummer.Text);
+				btnOk.Text = okText;
+				if (reseller == "renlarex")
+					this.lbHead2.Text = "Bitte geben Sie die per E-Mail zugesandte Seriennummer ein die Ihnen bei der Registrierung zugeteilt wurde.";
+			}
+			else
+			{
+				grpExisting.Visible = false;
+				grpNew.Visible = true;		
+				btnOk.Enabled = false;
+				btnOk.Text = registerText;
+				if (reseller == "renlarex")
+					this.lbHead2.Text = "Geben Sie zur Registrierung Ihre Anschrift und Kontaktdaten an.";
+			}
+		}
+
+		private void button2_Click_1(object sender, System.EventArgs e)
+		{
+			System.Diagnostics.Process.Start("Agb_"+sprache+".pdf");
+		}
+
+		private void textBox5_TextChanged(object sender, System.EventArgs e)
+		{				
+		}
+
+		private void closeTimer_Tick(object sender, System.EventArgs e)
+		{
+			this.Close();
+		}
+
+		private void txSeriennummer_TextChanged(object sender, System.EventArgs e)
+		{
+			if (checkSerial(txSeriennummer.Text))
+			{
+				btnOk.Enabled = true;
+			}
+			else
+			{
+				btnOk.Enabled = false;
+			}
+		}
+
+		private void txVertriebsnummer_TextChanged(object sender, System.EventArgs e)
+		{
+			
+		}
+
+		private void grpNew_Enter(object sender, System.EventArgs e)
+		{
+		
+		}
+
+		private void txLand_TextChanged(object sender, System.EventArgs e)
+		{
+			if (chkPrivat.Checked)
+				txFirma.ReadOnly = true;
+			else
+				txFirma.ReadOnly = false;
+			btnOk.Enabled = checkEingabe();	
+			if (reseller == "webpost_it")
+			{
+				if (txtSteuer.Text == "please enter fiscal code number here" || txtSteuer.Text == "please enter VAT number here")
+				{
+					if (!chkPrivat.Checked)
+					{
+						txtSteuer.Text = "please enter VAT number here";
+					}
+					else
+					{
+						txtSteuer.Text = "please enter fiscal code number here";
+					}
+				}
+			}		
+		}
+		bool checkEingabe()
+		{
+			System.Collections.ArrayList toCheck = new ArrayList();
+			toCheck.Add(txUser.Text);
+			toCheck.Add(txVorname.Text);
+			toCheck.Add(txNachname.Text);
+			toCheck.Add(txAnrede.Text);
+			toCheck.Add(txStrasse.Text);
+			toCheck.Add(txPlz.Text);
+			toCheck.Add(txOrt.Text);
+			if (this.languageNeeded)
+				toCheck.Add(txLanguage.Text);
+			if (chkPrivat.Checked)
+				toCheck.Add("Privat");
+			else
+				toCheck.Add(txFirma.Text);
+			toCheck.Add(txLand.Text);
+			toCheck.Add(txTelefon.Text);
+			toCheck.Add(txMail.Text);
+			if (reseller == "webpost_it")
+			{
+				if (txtSteuer.Text == "please enter fiscal code number here" || txtSteuer.Text == "please enter VAT number here")
+					toCheck.Add("");
+				if (txtSteuer.Text == "")
+					toCheck.Add("");
+
+				try
+				{							
+					Convert.ToInt32(txPlz.Text);
+				}
+				catch(Exception Hack)
+				{
+					toCheck.Add("");
+					//Beim Italienischen müssen die PLZ nummerisch(int) sein.
+				}
+
+			}			
+			if (!chkAGB.Checked)			
+				toCheck.Add("");
+
+			foreach(string str in toCheck)
+			{
+				if (str.Trim() == "")
+					return false;
+			}
+			if (this.txMail.Text.ToLower().Trim() != this.txtRedoEmail.Text.ToLower().Trim())
+				return false;
+			return true;
+		}
+
+		private void txLand_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
+		{
+			e.Handled = true;
+		}
+
+		bool checkSerial(string Serial)
+		{
+			string Prefix = "";
+			int i = 0;
+			string serialClean = "";
+			for(i=0;i<Serial.Length;i++)
+			{
+				if (Serial[i] != ' ')
+				{
+					serialClean += Serial[i].ToString().ToUpper();					
+				}
+			}
+			Serial = serialClean;
+			if (serialClean.Length == 19)
+			{
+				for(i=0;i<4;i++)
+				{
+					Prefix += serialClean[i].ToString();
+				}
+				for(i=5;i<9;i++)
+				{
+					Prefix += serialClean[i].ToString();
+				}
+				string md5 = GetMD5OfString(Prefix);
+				string MD5Clean ="";
+				for(i=8;i<16;i++)
+				{
+					MD5Clean += md5[i].ToString();
+				}
+				md5 = MD5Clean;
+				string postFix ="";
+				for(i=10;i<14;i++)
+				{
+					postFix += serialClean[i].ToString();
+				}
+				for(i=15;i<19;i++)
+				{
+					postFix += serialClean[i].ToString();
+				}
+				md5 = md5.ToUpper();
+				postFix = postFix.ToUpper();
+				if 	(md5 == postFix)					
+					return true;
+			}
+			return false;
+		}
+		string GetMD5OfString(string myString)
+		{
+			byte[] MyData = new byte[myString.Length];
+			int i = 0;
+			foreach (char c in myString)
+			{
+				MyData[i++] = Convert.ToByte(c);
+			}
+
+			byte[] hash = System.Security.Cryptography.MD5.Create().ComputeHash(MyData);
+			
+			System.Text.StringBuilder sbString = new System.Text.StringBuilder();
+			
+			for (i = 0; i < hash.Length; i++)
+			{
+				sbString.Append(hash[i].ToString("x2"));
+			}
+			
+			return sbString.ToString();
+			
+		}
+
+		private void txSeriennummer_TextChanged(object sender, System.Windows.Forms.KeyPressEventArgs e)
+		{
+		
+		}
+		void swapComponents(Control obj1, Control obj2)
+		{
+			int point = obj1.Left;
+			int topPos = obj1.Top;
+			obj1.Left =  obj2.Left;
+			obj1.Top = obj2.Top;
+			obj2.Left = point;
+			obj2.Top = topPos;
+		}
+
+		private void Form1_Load(object sender, System.EventArgs e)
+		{
+		}
+
+		private void txtSteuer_Enter(object sender, System.EventArgs e)
+		{
+			if (txtSteuer.Text == "please enter VAT number here")
+				txtSteuer.Text = "";
+			if (txtSteuer.Text == "please enter fiscal code number here")
+				txtSteuer.Text = "";
+			
+		}
+
+		private void txtRedoEmail_TextChanged(object sender, System.EventArgs e)
+		{
+		
+			if (this.txMail.Text.ToLower().Trim() != this.txtRedoEmail.Text.ToLower().Trim())
+				ToolTip1.Show("Bitte wiederholen Sie hier Ihre E-Mail Adresse zur Verfikation",this.txtRedoEmail,5);
+			this.btnOk.Enabled = this.checkEingabe();
+	
+
+		}
+	}
+}
