@@ -4,7 +4,7 @@ set -e
 cd "$(dirname "$0")"
 if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
 	apt-get update
-	apt-get install -y mono-devel libmono-system-windows-forms4.0-cil xvfb xauth
+	DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel libmono-system-windows-forms4.0-cil xvfb xauth
 fi
 dotnet build all.slnx
 cd tests/bin/Debug/net48
