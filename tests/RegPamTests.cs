@@ -170,6 +170,8 @@ namespace Tests
 		{
 			UseServer();
 			Form1 form = NewCustomer("maxmuster");
+			// Ein # im Adresszusatz darf die folgenden Felder (agbAkzeptiert ...) nicht abschneiden.
+			Ui.Find<TextBox>(form, "txStrasse2").Text = "Hinterhaus #3";
 			Button ok = Ui.Find<Button>(form, "btnOk");
 			Assert.Equal("Registrieren", ok.Text);
 			Assert.False(ok.Enabled);

@@ -189,6 +189,8 @@ namespace RegPAM
 				resellerWeb = "elnofen";			
 			if (reseller == "webpost")
 				resellerWeb = "fpuk";			
+			if (reseller == "webpost_be")
+				resellerWeb = "fpbe";
 			normalRegUrl = "http://" + host + "/registrieren.php?res="+resellerWeb;
 	
 			if (reseller == "webpost_be")
@@ -254,6 +256,8 @@ namespace RegPAM
 				string l = s.ReadLine();
 				if (l == null)
 					break;
+				if (l.IndexOf('=') < 0)
+					continue;
 				if (reseller == "evlaro")
 					l = l.Replace("%product%", "Print&&Mail");
 				if (reseller == "elnofen")
@@ -367,6 +371,7 @@ namespace RegPAM
 							txCouponCode.Text = Data;
 					}					
 				}
+				reader.Close();
 			}
 			catch
 			{
@@ -1172,7 +1177,7 @@ namespace RegPAM
 
 			}
 			postData = "ip="+ip+"&";
-			postData += "username="+this.txUser.Text.Trim()+"&";
+			postData += "username="+Uri.EscapeDataString(this.txUser.Text.Trim())+"&";
 			if (this.txFirma.ReadOnly)
 			{
 				postData+= "keineFirma=1&";
@@ -1182,22 +1187,22 @@ namespace RegPAM
 			{
 				postData+= "keineFirma=0&";
 			}
-			postData+= "firma="+this.txFirma.Text+"&";
-			postData+= "anrede="+this.txAnrede.Text+"&";
-			postData+= "title="+this.txTitel.Text+"&";
-			postData+= "forename="+this.txVorname.Text+"&";
-			postData+= "name="+this.txNachname.Text+"&";
-			postData+= "address="+this.txStrasse.Text+ "%0d" + this.txStrasse2.Text +"&";
-			postData+= "zip="+this.txPlz.Text+"&";
-			postData+= "city="+this.txOrt.Text+"&";
-			postData+= "country="+this.txLand.Text+"&";
-			postData+= "telephone="+this.txTelefon.Text+"&";
-			postData+= "telefax="+this.txTelefax.Text+"&";
-			postData+= "email="+this.txMail.Text+"&";
-			postData+= "steuernummer="+this.txtSteuer.Text+"&";
-			postData+= "vertriebsreferenz="+this.txVertriebsnummer.Text+"&";
-			postData+= "organisationWWW="+this.txWww.Text+"&";			
-			postData+= "couponCode="+this.txCouponCode.Text+"&";
+			postData+= "firma="+Uri.EscapeDataString(this.txFirma.Text)+"&";
+			postData+= "anrede="+Uri.EscapeDataString(this.txAnrede.Text)+"&";
+			postData+= "title="+Uri.EscapeDataString(this.txTitel.Text)+"&";
+			postData+= "forename="+Uri.EscapeDataString(this.txVorname.Text)+"&";
+			postData+= "name="+Uri.EscapeDataString(this.txNachname.Text)+"&";
+			postData+= "address="+Uri.EscapeDataString(this.txStrasse.Text)+ "%0d" + Uri.EscapeDataString(this.txStrasse2.Text) +"&";
+			postData+= "zip="+Uri.EscapeDataString(this.txPlz.Text)+"&";
+			postData+= "city="+Uri.EscapeDataString(this.txOrt.Text)+"&";
+			postData+= "country="+Uri.EscapeDataString(this.txLand.Text)+"&";
+			postData+= "telephone="+Uri.EscapeDataString(this.txTelefon.Text)+"&";
+			postData+= "telefax="+Uri.EscapeDataString(this.txTelefax.Text)+"&";
+			postData+= "email="+Uri.EscapeDataString(this.txMail.Text)+"&";
+			postData+= "steuernummer="+Uri.EscapeDataString(this.txtSteuer.Text)+"&";
+			postData+= "vertriebsreferenz="+Uri.EscapeDataString(this.txVertriebsnummer.Text)+"&";
+			postData+= "organisationWWW="+Uri.EscapeDataString(this.txWww.Text)+"&";			
+			postData+= "couponCode="+Uri.EscapeDataString(this.txCouponCode.Text)+"&";
 			if (this.txLanguage.Text == "" && reseller == "webpost")
 			{
 				this.txLanguage.Text = "Englisch";
@@ -1253,13 +1258,13 @@ namespace RegPAM
 		{
 			try
 			{
-				Registry.LocalMachine.CreateSubKey(@"Software\evlaro");
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro").Close();
 			}
 			catch
 			{}
 			try
 			{
-				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\"+regName);
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\"+regName).Close();
 			}
 			catch
 			{}
@@ -1273,19 +1278,19 @@ namespace RegPAM
 			serialToSave = serialToSave.Trim();
 			try
 			{
-				Registry.LocalMachine.CreateSubKey(@"Software\evlaro");
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro").Close();
 			}
 			catch
 			{}
 			try
 			{
-				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\transfer");
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\transfer").Close();
 			}
 			catch
 			{}
 			try
 			{
-				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\powerPort");
+				Registry.LocalMachine.CreateSubKey(@"Software\evlaro\powerPort").Close();
 			}
 			catch
 			{}
@@ -1354,7 +1359,7 @@ namespace RegPAM
 				if (checkSerial(txSeriennummer.Text))
 				{
 					Environment.ExitCode = 3;
-					if (regName == "")
+					if (regName == "" || regName.EndsWith("xml"))
 						saveSerial(txSeriennummer.Text.ToUpper());
 					else
 						saveSerialInReg(txSeriennummer.Text.ToUpper(),regName);
