@@ -83,6 +83,25 @@ namespace Tests
 			Assert.Equal(Color.FromArgb(228, 219, 210).ToArgb(), form.BackColor.ToArgb());
 		}
 
+		[Fact]
+		public void V1_WithoutInstallation_SaysSoInsteadOfCrashing()
+		{
+			// Ein eigener Prozess mit leerer Registry; Monos --trace meldet den Aufruf der MessageBox, die dann wartet.
+			ProcessStartInfo info = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
+				"--trace=M:System.Windows.Forms.MessageBox:Show \"" + typeof(Form1).Assembly.Location + "\"");
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Folder(), "registry");
+			Process start = Process.Start(info);
+			string line;
+			while ((line = start.StandardOutput.ReadLine()) != null && !line.Contains("MessageBox:Show"))
+			{
+			}
+			if (line != null)
+				start.Kill();
+			Assert.Contains("Fehlerhafte Installation, Regkey existiert nicht!", line);
+		}
+
 		[Fact, Trait("Start", "vorlagenManager V2")]
 		public void V2_Preview_ShowsTheThumbnailOrSaysThereIsNone()
 		{
@@ -106,6 +125,13 @@ namespace Tests
 			list.Items[1].Selected = true;
 			Assert.False(label.Visible);
 			Assert.Equal(Color.Red.ToArgb(), Ui.Paint(preview).GetPixel(100, 150).ToArgb());
+			// Neuzeichnen hinterlässt keine Bildkopien: 200 Mal bleiben unter 20 MB.
+			long memory = Process.GetCurrentProcess().PrivateMemorySize64;
+			for (int i = 0; i < 200; i++)
+				Ui.Paint(preview).Dispose();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.InRange(Process.GetCurrentProcess().PrivateMemorySize64 - memory, long.MinValue, 20000000);
 			list.Items[0].Selected = true;
 			Assert.Equal("Dokument hat keine Vorschau", label.Text);
 			Assert.True(label.Visible);

@@ -44,7 +44,7 @@ namespace vorlagenManager
 			public IntPtr Monitor;
 		}
 
-		[DllImport("shell32.dll", SetLastError=true)]
+		[DllImport("shell32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto, SetLastError=true)]
 		public static extern bool ShellExecuteEx(ref ShellExecuteInfo lpExecInfo);
 	
 		private System.Windows.Forms.Button btnUse;
@@ -116,11 +116,15 @@ namespace vorlagenManager
 			try
 			{
 				localKey2 = Registry.LocalMachine.OpenSubKey(@"Software\evlaro");
+				// Fehlt der Schlüssel, gibt OpenSubKey null zurück, und Close wirft.
+				localKey2.Close();
 			}
 			catch
 			{
 				MessageBox.Show("Fehlerhafte Installation, Regkey existiert nicht!");
 				this.Close();
+				// Close allein beendet den Start im Konstruktor nicht.
+				Environment.Exit(1);
 			}
 
 			localKey2 = Registry.LocalMachine.OpenSubKey(registryPath2);
@@ -132,6 +136,7 @@ namespace vorlagenManager
 
 			this.branding = (string)localKey2.GetValue("branding","evlaro");
 			this.branding = this.branding.ToLower().Trim();
+			localKey2.Close();
 
 			this.doDrag = false;
 
@@ -555,6 +560,8 @@ namespace vorlagenManager
 			// its aspect. A failure is treated the same as having no thumbnail.
 			System.Drawing.Size si = new System.Drawing.Size(this.imgPreview.Width,this.imgPreview.Height);
 			t.DesiredSize = si;
+			if(this.bmp != null)
+			{this.bmp.Dispose();}
 			try
 			{
 				this.bmp = t.GetThumbNail((string)item.Tag);
@@ -642,7 +649,7 @@ namespace vorlagenManager
 			{
 				if(this.bmp != null)
 				{
-					e.Graphics.DrawImage(Image.FromHbitmap(this.bmp.GetHbitmap()),0,0,this.imgPreview.Width,this.imgPreview.Height);
+					e.Graphics.DrawImage(this.bmp,0,0,this.imgPreview.Width,this.imgPreview.Height);
 				}
 			}
 			catch
@@ -914,7 +921,7 @@ namespace vorlagenManager
 			}
 
 			if(d.ShowDialog() != DialogResult.OK)
-			{return ;}
+			{d.Dispose(); return ;}
 
 			// The list items are joined with ";", for example "*.doc" and "*.pdf" give
 			// "*.doc;*.pdf".
